@@ -1,0 +1,23 @@
+#pragma warning disable 109
+
+using Corcav.Behaviors;
+using FileSearch.App.Controls;
+using Valrotra.XamSupport.CustomPages;
+using Valrotra.XamSupport.Converters;
+using System.Runtime.CompilerServices;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace FileSearch.App.Pages
+{
+	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	public partial class SubirArchivoPage : ModalPage
+	{
+		public SubirArchivoPage()
+		{
+			// Builds the XAML tree; save, cancel, back and Appearing reach the binding context
+			// only through commands.
+			InitializeComponent();
+		}
+	}
+}
