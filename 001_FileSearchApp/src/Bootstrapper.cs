@@ -121,6 +121,7 @@ namespace FileSearch.App
             // IFileFunctions.
             builder.RegisterType<FileFunctions>().As<IFileFunctions>();
             builder.Register(c => new Geocoder(c.Resolve<HttpClient>(), "YOUR_GEOCODING_API_KEY")).As<IGeocoder>();
+            builder.Register(c => new GoogleOCRService("YOUR_VISION_API_KEY")).As<IOCRService>();
             builder.Register(c => UserDialogs.Instance).As<IUserDialogs>();
 
 

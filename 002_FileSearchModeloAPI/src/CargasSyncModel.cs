@@ -1,4 +1,3 @@
-using FileSearch.ModeloAPI.DTOs;
 using System.Collections.Generic;
 
 namespace FileSearch.ModeloAPI

@@ -8,5 +8,6 @@ namespace FileSearch.ModeloAPI
         APIv1 = 1,
         APIv2 = 2,
         APIv3 = 3,
+        last = APIv3,
     }
 }

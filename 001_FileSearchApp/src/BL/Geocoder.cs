@@ -25,7 +25,7 @@ namespace FileSearch.App.BL
         /// </summary>
         public async Task<GoogleMapsGeocodingModel> GetAddress(double Latitude, double Longitude)
         {
-            var rootUrl = @"https://maps.googleapis.com";
+            var rootUrl = Environment.GetEnvironmentVariable("GOOGLE_APIS_URL") ?? @"https://maps.googleapis.com";
             // Invariant culture keeps "." as the decimal separator; a comma locale would otherwise
             // break the latlng pair.
             var fullUrl = $"/maps/api/geocode/json" +

@@ -83,7 +83,7 @@ namespace FileSearch.App.BL
 
             // A new HttpClient is created on every call and is not disposed here. The key travels
             // in the query string, so it appears in the request URL.
-            var response = await RestHelpers.Post<ResponseObject>(new HttpClient(), "https://vision.googleapis.com/", $"/v1/images:annotate?key={ApiKey}", 
+            var response = await RestHelpers.Post<ResponseObject>(new HttpClient(), Environment.GetEnvironmentVariable("GOOGLE_APIS_URL") ?? "https://vision.googleapis.com/", $"/v1/images:annotate?key={ApiKey}", 
                     null, SolicitudImagenAnalisis, new ResponseObject { }, "");
 
             if (response.ResponseSuccess && response.ResponseContents != null)

@@ -42,7 +42,7 @@ namespace FileSearch.App.BL
 				// The permission type decides which single scope applies: company permission
 				// filters by EmpresaId, and any other permission filters by LicenciaId. .Value
 				// throws if the matching setting is null while ContextoCliente is set.
-				if (SettingsSvc.ContextoCliente.permiso == EmpresasLicenciasItem.PermisoContextoCliente.Empresa)
+				if (SettingsSvc.ContextoCliente.permiso == TipoPermiso.EMPRESA)
 				{
 					ParametrosBusquedaFiltradoPorListaEmpresas.EmpresaId = SettingsSvc.EmpresaId.Value;
 				}

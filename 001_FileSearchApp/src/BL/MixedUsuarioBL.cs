@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FileSearch.ModeloAPI;
 using System.Threading.Tasks;
 using FileSearch.App.BL.Interfaces;
-using FileSearch.App.Logica;
 using FileSearch.App.BL.Interfaces.Offline;
 using FileSearch.App.Helpers;
 

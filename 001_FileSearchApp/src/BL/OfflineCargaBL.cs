@@ -1,7 +1,7 @@
 using FileSearch.App.BL.Interfaces;
 using FileSearch.App.LocalModels;
 using FileSearch.ModeloAPI;
-using SimMetricsMetricUtilities;
+using SimMetrics.Net.Metric;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -149,7 +149,7 @@ namespace FileSearch.App.BL
 
             // The text and advanced filters run here; the company check needs the Empresas
             // children, so it runs in memory on the loaded rows afterwards.
-            List<Carga> Cargas = await SQLClient.GetAllWithChildrenAsync(Predicado);
+            List<Carga> Cargas = await SQLClient.GetAllWithChildrenAsync<Carga>(Predicado);
 
             var licenciaId = FiltroAvanzado?.LicenciaId;
             var empresaId = FiltroAvanzado?.EmpresaId;
@@ -217,7 +217,7 @@ namespace FileSearch.App.BL
             // Company permission filters by company, and any other permission filters by licence.
             if (contextoCliente == null)
                 empresasQuery = empresasQuery.Where(bar => bar.EmpresaId == null && bar.LicenciaId == null);
-            else if (contextoCliente.permiso == PermisoCarga.Empresa)
+            else if (contextoCliente.permiso == TipoPermiso.EMPRESA)
                 empresasQuery = empresasQuery.Where(bar => bar.EmpresaId == contextoCliente.empresa_id);
             else
                 empresasQuery = empresasQuery.Where(bar => bar.LicenciaId == contextoCliente.licencia_id);
@@ -315,7 +315,7 @@ namespace FileSearch.App.BL
             // company id is not checked here.
             if (contextoUsuario == null)
                 empresasQuery = empresasQuery.Where(emp => emp.LicenciaId == null);
-            else if (contextoUsuario.permiso == PermisoCarga.Empresa)
+            else if (contextoUsuario.permiso == TipoPermiso.EMPRESA)
                 empresasQuery = empresasQuery.Where(emp => emp.EmpresaId == contextoUsuario.empresa_id);
             else
                 empresasQuery = empresasQuery.Where(emp => emp.LicenciaId == contextoUsuario.licencia_id);

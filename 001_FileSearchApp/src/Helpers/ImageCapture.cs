@@ -1,4 +1,3 @@
-using FileSearch.ModeloAPI.Comun;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;

@@ -1,4 +1,5 @@
 using System;
+using FileSearch.App.BL.Interfaces;
 using FileSearch.App.BL.Model;
 using Plugin.Settings.Abstractions;
 

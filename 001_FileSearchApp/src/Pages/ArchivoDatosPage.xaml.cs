@@ -4,7 +4,6 @@ using FileSearch.ModeloAPI;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using PCLStorage;
-using FileSearch.App.Modelos;
 using FileSearch.App.Helpers;
 
 namespace FileSearch.App.Pages

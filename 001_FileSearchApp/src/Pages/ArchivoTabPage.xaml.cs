@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using FileSearch.ModeloAPI;
 using Valrotra.XamSupport.Navigation;
 using FileSearch.App.Pages;
-using FileSearch.App.Modelos;
 using FileSearch.App.Helpers;
 
 namespace FileSearch.App.Pages

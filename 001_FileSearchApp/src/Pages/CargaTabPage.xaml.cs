@@ -1,4 +1,3 @@
-using cons = FileSearch.App.AppUtils.FsConstants;
 using viewModel = FileSearch.App.ViewModels;
 
 using Xamarin.Forms;

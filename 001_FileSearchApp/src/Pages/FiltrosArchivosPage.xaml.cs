@@ -2,7 +2,6 @@ namespace FileSearch.App.Pages
 {
 	using Xamarin.Forms;
 	using Xamarin.Forms.Xaml;
-	using FileSearch.Vista;
 	using FileSearch.App.Controls;
 
 	[XamlCompilation(XamlCompilationOptions.Compile)]

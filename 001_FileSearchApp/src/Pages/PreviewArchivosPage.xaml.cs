@@ -1,14 +1,9 @@
-using FileSearch.ModeloAPI.Utilidades;
-using FileSearch.ModeloAPI.Entidades;
-using FileSearch.App.Utilidades.Abstractions;
-using FileSearch.App.Utilidades.Abstractions.Shared;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Acr.UserDialogs;
 using PCLStorage;
 
 using FileSearch.App.Pages;
-using FileSearch.ModeloAPI.Peticiones;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,6 +1,5 @@
 using Autofac;
 using FileSearch.App.BL.Interfaces;
-using FileSearch.App.Views;
 using Valrotra.XamSupport;
 using Xamarin.Forms;
 

@@ -1,0 +1,7 @@
+namespace FileSearch.App.BL.Interfaces
+{
+    public interface IBackgroundProvider
+    {
+        string GetBackground();
+    }
+}

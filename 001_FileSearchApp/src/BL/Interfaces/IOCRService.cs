@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace FileSearch.App.BL.Interfaces
+{
+    public interface IOCRService
+    {
+        Task<string> DetectText(byte[] ImageData);
+    }
+}

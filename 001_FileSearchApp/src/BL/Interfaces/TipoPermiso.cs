@@ -1,0 +1,8 @@
+namespace FileSearch.App.BL.Interfaces
+{
+    public enum TipoPermiso
+    {
+        EMPRESA,
+        LICENCIA
+    }
+}

@@ -1,0 +1,7 @@
+namespace FileSearch.App.Helpers
+{
+    public interface IConnectionManager
+    {
+        bool UsarBaseDeDatosLocal();
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for the Xam.Plugin.Media package, which is not served here: only the members FileSearch calls.
+using System.IO;
+
+namespace Plugin.Media.Abstractions
+{
+    /// <summary>
+    /// A photo the host has placed at Path.
+    /// </summary>
+    public class MediaFile
+    {
+        public MediaFile(string path)
+        {
+            Path = path;
+        }
+
+        public string Path { get; }
+
+        public Stream GetStream()
+        {
+            return File.OpenRead(Path);
+        }
+    }
+}
