@@ -152,22 +152,25 @@ namespace FileSearch.Phone
         public bool IsTakePhotoSupported => true;
         public bool IsPickPhotoSupported => true;
 
-        public async Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
-        {
-            var ruta = await Siguiente(Fotos, ref EsperaFoto, "[cámara] escriba: camera RUTA");
-            if (string.IsNullOrEmpty(ruta))
-                return null;
-            var carpeta = Path.Combine(Dispositivo.Datos, "camara");
-            Directory.CreateDirectory(carpeta);
-            var captura = Path.Combine(carpeta, "IMG_" + (++Capturas).ToString("0000") + "_" + DateTime.Now.Ticks + Path.GetExtension(ruta));
-            File.Copy(ruta, captura);
-            return new MediaFile(captura);
-        }
+        public async Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) =>
+            Copiar(await Siguiente(Fotos, ref EsperaFoto, "[cámara] escriba: camera RUTA"), "camara", "IMG_" + (++Capturas).ToString("0000"));
 
+        /// <summary>A picked photo, like a captured one, is copied into the app's own folder.</summary>
         public async Task<MediaFile> PickPhotoAsync(PickMediaOptions options)
         {
             var ruta = await Siguiente(Galeria, ref EsperaGaleria, "[galería] escriba: gallery RUTA");
-            return string.IsNullOrEmpty(ruta) ? null : new MediaFile(ruta);
+            return Copiar(ruta, "galeria", Path.GetFileNameWithoutExtension(ruta ?? ""));
+        }
+
+        static MediaFile Copiar(string ruta, string carpeta, string nombre)
+        {
+            if (string.IsNullOrEmpty(ruta))
+                return null;
+            carpeta = Path.Combine(Dispositivo.Datos, carpeta, DateTime.Now.Ticks.ToString());
+            Directory.CreateDirectory(carpeta);
+            var copia = Path.Combine(carpeta, nombre + Path.GetExtension(ruta));
+            File.Copy(ruta, copia);
+            return new MediaFile(copia);
         }
 
         Task<string> Siguiente(ConcurrentQueue<string> cola, ref TaskCompletionSource<string> espera, string aviso)

@@ -199,7 +199,8 @@ namespace FileSearch.Phone
                     partes.Add(tocar + "[imagen " + Fuente(imagen.Source) + "]");
                     return;
                 case WebView web:
-                    partes.Add("[web " + (web.Source is UrlWebViewSource url ? url.Url : (web.Source as HtmlWebViewSource)?.Html) + "]");
+                    var fuenteWeb = web.Source is UrlWebViewSource url ? url.Url : (web.Source as HtmlWebViewSource)?.Html;
+                    partes.Add("[web " + System.Text.RegularExpressions.Regex.Replace(fuenteWeb ?? "", @"\s+", " ") + "]");
                     return;
                 case ListView lista:
                     VerLista(lista, partes);

@@ -15,14 +15,15 @@ namespace PCLStorage
 
         public Task<Stream> OpenAsync(FileAccess fileAccess)
         {
+            // Opened as on a phone: other opens and deletes go on while a stream is still open.
             Stream stream;
             if (fileAccess == FileAccess.Read)
             {
-                stream = File.Open(Path, FileMode.Open, System.IO.FileAccess.Read);
+                stream = File.Open(Path, FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
             }
             else
             {
-                stream = File.Open(Path, FileMode.Open, System.IO.FileAccess.ReadWrite);
+                stream = File.Open(Path, FileMode.Open, System.IO.FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
             }
             return Task.FromResult(stream);
         }
