@@ -78,19 +78,18 @@ namespace FileSearch.App.BL
 
                 foreach (var palabra in Palabras)
                 {
-                    // The word is lowered, but the stored field is compared as it is, so a match
-                    // depends on how the stored text is cased.
+                    // The word and the stored field are both lowered, so the match ignores case.
                     string palabraTemp = palabra.ToLowerInvariant();
 
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Identificador.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Barco.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Vehiculo.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Marca.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Modelo.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.LineaNaviera.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Viaje.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.PuertoDischarge.Contains(palabraTemp));
-                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.PuertoLoading.Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Identificador.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Barco.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Vehiculo.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Marca.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Modelo.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.LineaNaviera.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.Viaje.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.PuertoDischarge.ToLower().Contains(palabraTemp));
+                    PredicadoTextoBusqueda = PredicadoTextoBusqueda.Or(car => car.PuertoLoading.ToLower().Contains(palabraTemp));
                 }
 
                 // Starting from an empty PredicateBuilder.New and ANDing in the text clause keeps

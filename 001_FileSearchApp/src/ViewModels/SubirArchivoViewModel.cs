@@ -461,7 +461,7 @@ namespace FileSearch.App.ViewModels
 			var mensaje = $"Se guardaron {guardados} de {Archivos.Count} archivo(s)";
 			if (fallidos.Any())
 			{
-				mensaje += $"\nNo se pudieron guardar:\n{errores}";
+				mensaje += $"\nNo se pudieron guardar:\n{errores.ToString().TrimEnd()}";
 			}
 
 			// Only the failed files stay, so a retry does not send the saved ones again.
