@@ -224,6 +224,8 @@ namespace FileSearch.Phone
 
         void VerLista(ListView lista, List<string> partes)
         {
+            if (lista.IsPullToRefreshEnabled)
+                partes.Add(Numerar(lista) + " (deslizar para actualizar)");
             if (lista.Header is View cabecera)
                 Ver(cabecera, partes);
             else if (lista.Header != null)

@@ -155,6 +155,7 @@ namespace FileSearch.Phone
             {
                 case Button boton: boton.SendClicked(); break;
                 case MenuItem menu: ((IMenuItemController)menu).Activate(); break;
+                case ListView lista: lista.BeginRefresh(); break;
                 case Pantalla.Fila fila: fila.Lista.NotifyRowTapped(fila.Indice, fila.Celda); break;
                 case Cell celda: Pantalla.TocarCelda(celda); break;
                 case Xamarin.Forms.Switch interruptor: interruptor.IsToggled = !interruptor.IsToggled; break;
