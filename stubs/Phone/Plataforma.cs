@@ -32,6 +32,12 @@ namespace FileSearch.Phone
             Hilo.Start();
         }
 
+        /// <summary>Async void methods (the app's commands and handlers) started here and not finished yet.</summary>
+        public int Operaciones;
+
+        public override void OperationStarted() => Interlocked.Increment(ref Operaciones);
+        public override void OperationCompleted() => Interlocked.Decrement(ref Operaciones);
+
         public override void Post(SendOrPostCallback d, object state) => Encolar(() => d(state));
 
         public override void Send(SendOrPostCallback d, object state)
@@ -168,7 +174,7 @@ namespace FileSearch.Phone
                 return new MemoryStream(await cliente.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AlmacenTelefono();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[abrir] " + uri);
 
@@ -207,5 +213,25 @@ namespace FileSearch.Phone
     class RecursosSistema : ISystemResourcesProvider
     {
         public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>The app's private store (Forms keeps its image cache there), in the phone's data folder.</summary>
+    class AlmacenTelefono : IIsolatedStorageFile
+    {
+        static string Ruta(string path) => Path.Combine(Dispositivo.Datos, "almacen", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Ruta(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Ruta(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Ruta(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Ruta(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+            OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Ruta(path)));
+            return Task.FromResult<Stream>(new FileStream(Ruta(path), mode, access, share));
+        }
     }
 }

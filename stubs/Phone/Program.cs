@@ -96,8 +96,10 @@ namespace FileSearch.Phone
                 Thread.Sleep(50);
                 if (Dialogos.Pendiente != null || Dispositivo.EsperandoEntrada)
                     return;
+                // A command still running (an awaited delay, say) gets a longer quiet time.
+                var quietud = UI.Operaciones > 0 ? Quietud + TimeSpan.FromMilliseconds(1200) : Quietud;
                 if (UI.Pendientes == 0 && ObservadorHttp.EnCurso == 0
-                    && DateTime.UtcNow - UI.UltimaActividad > Quietud && !UI.TimerProximo(TimeSpan.FromSeconds(1)))
+                    && DateTime.UtcNow - UI.UltimaActividad > quietud && !UI.TimerProximo(TimeSpan.FromSeconds(1)))
                     return;
             }
         }

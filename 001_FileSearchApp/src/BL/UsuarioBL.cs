@@ -47,7 +47,12 @@ namespace FileSearch.App.BL
             }
 
             PermisosUsuario res = await RestHelpers.Get<PermisosUsuario>(this.client, this.baseUrl, url, this.apiVersion, this.authService);
-            
+
+            // A failed call (a refused token, no network) gives no permissions; callers read null
+            // as no read permission.
+            if (res == null)
+                return null;
+
             PermisoUsuario result = new PermisoUsuario
             {
                 EmpresaId = settingsSvc.EmpresaId,
