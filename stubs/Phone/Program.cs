@@ -91,15 +91,27 @@ namespace FileSearch.Phone
         static void EsperarInactivo()
         {
             var limite = DateTime.UtcNow.AddSeconds(120);
+            long completados = -1;
+            var actividadFondo = DateTime.UtcNow;
             while (DateTime.UtcNow < limite)
             {
                 Thread.Sleep(50);
                 if (Dialogos.Pendiente != null || Dispositivo.EsperandoEntrada)
                     return;
+                // Work the app sends to the thread pool (local database queries, searches started
+                // from a timer) counts as activity too.
+                ThreadPool.GetMaxThreads(out var maximo, out _);
+                ThreadPool.GetAvailableThreads(out var disponibles, out _);
+                if (ThreadPool.CompletedWorkItemCount != completados || ThreadPool.PendingWorkItemCount > 0 || maximo - disponibles > 0)
+                {
+                    completados = ThreadPool.CompletedWorkItemCount;
+                    actividadFondo = DateTime.UtcNow;
+                }
                 // A command still running (an awaited delay, say) gets a longer quiet time.
                 var quietud = UI.Operaciones > 0 ? Quietud + TimeSpan.FromMilliseconds(1200) : Quietud;
                 if (UI.Pendientes == 0 && ObservadorHttp.EnCurso == 0
-                    && DateTime.UtcNow - UI.UltimaActividad > quietud && !UI.TimerProximo(TimeSpan.FromSeconds(1)))
+                    && DateTime.UtcNow - UI.UltimaActividad > quietud && DateTime.UtcNow - actividadFondo > quietud
+                    && !UI.TimerProximo(TimeSpan.FromSeconds(1)))
                     return;
             }
         }
