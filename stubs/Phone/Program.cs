@@ -22,12 +22,7 @@ namespace FileSearch.Phone
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             DiagnosticListener.AllListeners.Subscribe(new ObservadorHttp());
 
-            UI = new HiloUI();
-            Device.PlatformServices = new ServiciosPlataforma(UI);
-            Device.Info = new InfoDispositivo();
-            DependencyService.Register<ISystemResourcesProvider, RecursosSistema>();
-            Dispositivo.Instalar();
-
+            UI = Preparar();
             UI.Invocar(() => new FileSearch.App.App()).Wait();
             Mostrar();
 
@@ -61,6 +56,17 @@ namespace FileSearch.Phone
                 Mostrar();
             }
             return 0;
+        }
+
+        /// <summary>The platform's part: the UI thread, Forms' platform services and the devices.</summary>
+        public static HiloUI Preparar()
+        {
+            var ui = new HiloUI();
+            Device.PlatformServices = new ServiciosPlataforma(ui);
+            Device.Info = new InfoDispositivo();
+            DependencyService.Register<ISystemResourcesProvider, RecursosSistema>();
+            Dispositivo.Instalar();
+            return ui;
         }
 
         /// <summary>Waits until the app is idle, then prints the dialog waiting for an answer, or the page.</summary>
