@@ -25,6 +25,8 @@ namespace FileSearch.Phone
         public Thread Hilo { get; private set; }
         public DateTime UltimaActividad = DateTime.UtcNow;
         public int Pendientes;
+        /// <summary>Timers taken off the list to run and not finished yet.</summary>
+        int Disparando;
 
         public HiloUI()
         {
@@ -66,10 +68,10 @@ namespace FileSearch.Phone
             lock (Timers) Timers.Add((DateTime.UtcNow + intervalo, intervalo, accion));
         }
 
-        /// <summary>True while a timer will fire within the given time.</summary>
+        /// <summary>True while a timer runs or will fire within the given time.</summary>
         public bool TimerProximo(TimeSpan dentroDe)
         {
-            lock (Timers) return Timers.Any(t => t.Cuando <= DateTime.UtcNow + dentroDe);
+            lock (Timers) return Disparando > 0 || Timers.Any(t => t.Cuando <= DateTime.UtcNow + dentroDe);
         }
 
         void Ejecutar()
@@ -89,6 +91,7 @@ namespace FileSearch.Phone
                 {
                     vencidos = Timers.Where(t => t.Cuando <= DateTime.UtcNow).ToList();
                     Timers.RemoveAll(t => vencidos.Contains(t));
+                    Disparando = vencidos.Count;
                 }
                 foreach (var t in vencidos)
                 {
@@ -99,6 +102,7 @@ namespace FileSearch.Phone
                     if (repetir)
                         AgregarTimer(t.Intervalo, t.Accion);
                 }
+                lock (Timers) Disparando = 0;
             }
         }
     }

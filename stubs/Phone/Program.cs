@@ -113,11 +113,12 @@ namespace FileSearch.Phone
                     completados = ThreadPool.CompletedWorkItemCount;
                     actividadFondo = DateTime.UtcNow;
                 }
-                // A command still running (an awaited delay, say) gets a longer quiet time.
+                // A command still running (an awaited delay, say) gets a longer quiet time. Timers
+                // are asked first: one that has just run has already stamped the UI's activity.
                 var quietud = UI.Operaciones > 0 ? Quietud + TimeSpan.FromMilliseconds(1200) : Quietud;
-                if (UI.Pendientes == 0 && ObservadorHttp.EnCurso == 0
-                    && DateTime.UtcNow - UI.UltimaActividad > quietud && DateTime.UtcNow - actividadFondo > quietud
-                    && !UI.TimerProximo(TimeSpan.FromSeconds(1)))
+                if (!UI.TimerProximo(TimeSpan.FromSeconds(1))
+                    && UI.Pendientes == 0 && ObservadorHttp.EnCurso == 0
+                    && DateTime.UtcNow - UI.UltimaActividad > quietud && DateTime.UtcNow - actividadFondo > quietud)
                     return;
             }
         }
