@@ -115,14 +115,14 @@ namespace FileSearch.Tests
             t.Tocar("Cambiar Empresa");
             t.Opcion("Importadora Sol");
             t.Muestra("[alerta] Usted no tiene permiso para leer en el explorador", "No se encontraron cargas");
+            Assert.Equal(0, Filas(t.Ultimo));
             t.Tocar("Cerrar Sesión");
             t.Enviar("y");
             t.Muestra("==== Iniciar Sesión");
 
             t.IniciarSesion("luis.ramirez@filesearch.example", "Golfo2025");
-            t.Muestra("[alerta] Solo tiene acceso a Naviera del Golfo");
-            t.Tocar("deslizar para actualizar");
-            t.Muestra("6 Cargas", "MSCU7654321");
+            t.Muestra("[alerta] Solo tiene acceso a Naviera del Golfo", "6 Cargas", "MSCU7654321");
+            Assert.Equal(6, Filas(t.Ultimo));
             t.Cerrar();
         }
 
@@ -171,6 +171,7 @@ namespace FileSearch.Tests
             t.Enviar("tab 1");
             t.Muestra("Nombre | rayon-costado.jpg", "Ciudad | Long Beach");
             t.Tocar("Editar");
+            t.Muestra("«Inspeccion» {0=Seleccionar,");
             t.Escribir("Nombre de Archivo", "");
             t.Tocar("Guardar");
             t.Muestra("[alerta] El nombre de archivo es obligatorio");
@@ -295,11 +296,14 @@ namespace FileSearch.Tests
             SubirSinRed(t, "placa-mscu7654321.jpg", "SEGU2117203");
             t.Enviar("tab 1");
             t.Muestra("danio-puerta.jpg | Identificador Manual: NUEVO123", "placa-mscu7654321.jpg | SEGU2117203");
+            t.Enviar("net on");
+            t.Tocar("danio-puerta.jpg");
+            t.Opcion("Seleccionar Carga");
+            t.Tocar("Cancelar");
             t.Tocar("placa-mscu7654321.jpg");
             t.Opcion("Eliminar Archivo");
             t.Enviar("y");
             t.NoMuestra("placa-mscu7654321.jpg");
-            t.Enviar("net on");
             t.Tocar("danio-puerta.jpg");
             t.Opcion("Seleccionar Carga");
             t.Escribir("Buscar", "SEGU2117203");
@@ -320,8 +324,21 @@ namespace FileSearch.Tests
             using var t = AnaEnAzteca();
             t.Enviar("tab 1");
             Sincronizar(t);
-            t.Enviar("net off");
             t.Enviar("tab 0");
+            t.Escribir("Búsqueda", "ABCU1234567");
+            t.Tocar("ABCU1234567");
+            t.Enviar("net off");
+            t.Tocar("Fotografia");
+            t.Muestra("[alerta] No disponible en modo offline");
+            t.Enviar("tab 1");
+            t.Tocar("Eliminar");
+            t.Enviar("y");
+            t.Muestra("[alerta] No disponible en modo offline");
+            t.Tocar("Editar");
+            t.Muestra("[alerta] No disponible en modo offline");
+            t.NoMuestra("==== Editar Archivo");
+            t.Enviar("back");
+            t.Enviar("back");
             t.Escribir("Búsqueda", "ABCU");
             t.Muestra("3 Cargas", "ABCU1234567", "ABCU1234568", "ABCU1234576");
             t.Tocar("ABCU1234567");
@@ -335,7 +352,7 @@ namespace FileSearch.Tests
             t.Tocar("Buscar");
             t.Muestra("2 Cargas", "ABCU1234567", "ABCU1234576");
             t.Tocar("Subir");
-            t.Muestra("=Seleccionar, 1=");
+            t.Muestra("{0=Seleccionar, 1=Daño, 2=Documento, 3=Fotografia");
             t.Elegir("Pais", "México");
             t.Muestra("=Veracruz");
 

@@ -7,6 +7,7 @@ using FileSearch.App.Helpers;
 using FileSearch.App.LocalModels;
 using FileSearch.ModeloAPI;
 using SQLite;
+using Valrotra.XamSupport.Extensions;
 using Valrotra.XamSupport.Rest;
 
 namespace FileSearch.App.BL
@@ -86,9 +87,12 @@ namespace FileSearch.App.BL
             return ciudades.Select(ciu => ciu.Nombre).ToList();
         }
 
+        /// <summary>
+        /// Stored title-cased, as ArchivoBL gives them online; ObtenerCategorias sorts them.
+        /// </summary>
         public Task<bool> ActualizarCategoriasOffline(IList<string> Categorias)
         {
-            var registros = (Categorias ?? new List<string>()).Select(cat => new Categoria { Nombre = cat }).ToList();
+            var registros = (Categorias ?? new List<string>()).Select(cat => new Categoria { Nombre = cat.Trim().ToTitleCase() }).ToList();
             return SQLiteHelpers.DeleteAndFillTable(SQLClient, registros);
         }
 

@@ -163,6 +163,12 @@ namespace FileSearch.App.ViewModels
 					EditVM.ArchivoEditado -= EditVM_ArchivoEditado;		
 
 			await Task.Delay(1);
+
+			// The file's data is asked for again: offline that answers "No disponible en modo
+			// offline" and no edit page opens.
+			Archivo = await ArchivoBL.ObtenerDatosArchivo(ArchivoId.Value);
+			if (Archivo == null)
+				return;
 			
 			// The handler is attached only after PushAsync returns, so it misses an ArchivoEditado
 			// raised before then.
@@ -186,7 +192,7 @@ namespace FileSearch.App.ViewModels
 			{
 				DialogSvc.ShowLoading("Eliminando");
 
-				var eliminado = await ArchivoBL.EliminarArchivo(Archivo.ArchivoId);
+				var eliminado = await ArchivoBL.EliminarArchivo(ArchivoId.Value);
 
 				DialogSvc.HideLoading();
 

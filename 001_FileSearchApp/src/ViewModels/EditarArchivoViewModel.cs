@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using FileSearch.App.BL.Interfaces;
 using FileSearch.ModeloAPI;
 using Valrotra.XamSupport;
+using Valrotra.XamSupport.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -200,8 +201,9 @@ namespace FileSearch.App.ViewModels
 				var permisosUsuario = await UsuarioBL.ObtenerPermisos();
 
 				// After the permission alert and pop, execution still goes on to fill in the
-				// fields.
-				if (!permisosUsuario.Editar)
+				// fields. A null answer (permissions that could not be had) counts as no
+				// permission.
+				if (permisosUsuario?.Editar != true)
 				{
 					DialogSvc.HideLoading();
 					await DialogSvc.AlertAsync("Usted no tiene permisos para editar archivos");
@@ -213,8 +215,9 @@ namespace FileSearch.App.ViewModels
 				Comentarios = Archivo.Comentarios;
 				Ubicacion = Archivo.Ubicacion;
 
+				// The list is title-cased, so the stored value is put into the same form.
 				Categorias = await ArchivoBL.ObtenerCategorias();
-				Categoria = Archivo.Categoria;
+				Categoria = Archivo.Categoria?.Trim().ToTitleCase();
 
 				ModelosPaises = await ArchivoBL.ObtenerPaises();
 				Paises = ModelosPaises.Select(ps => ps.Nombre).ToList();

@@ -97,12 +97,13 @@ namespace FileSearch.App.ViewModels
                 return;
             }
 
-			// With a single company there is nothing to choose, so it is stored straight away and
-			// the user is told.
+			// With a single company there is nothing to choose, so it is stored straight away, the
+			// user is told and the list loads.
 			if (empresas.Count == 1) {
 				SettingsSvc.EmpresaId = empresas.Single ().EmpresaId;
 				SettingsSvc.LicenciaId = empresas.Single ().LicenciaId;
 				await DialogSvc.AlertAsync ($"Solo tiene acceso a {empresas.Single ().Nombre}");
+				await ExecuteRefreshData ();
 				return;
 			}
 
@@ -321,14 +322,18 @@ namespace FileSearch.App.ViewModels
 
 			TotalCargas = 0;
 
+            // Cleared before the permission check and the search, so a refused or failed load
+            // leaves the list empty rather than stale.
+            Cargas.Clear();
+
 			var permisos = await UsuarioBL.ObtenerPermisos();
 
 			// A null permission result is treated the same as no read permission.
 			if (permisos?.Leer != true) {
-				// Without a company chosen, the user is sent to pick one instead of being shown
-				// the permission error; the loading dialog is hidden first so the sheet is not
-				// covered.
-				if (SettingsSvc.EmpresaId == null)
+				// Without a company or licence chosen, the user is sent to pick one instead of
+				// being shown the permission error; the loading dialog is hidden first so the
+				// sheet is not covered.
+				if (SettingsSvc.ContextoCliente == null)
 				{
 					DialogSvc.HideLoading();
 					await ExecuteCambiarEmpresa ();
@@ -342,10 +347,6 @@ namespace FileSearch.App.ViewModels
 			}
 
             var datosCargas = await CargaBL.Buscar(FiltroBusqueda, ParametrosBusqueda, 0);
-
-            // Cleared before the null check, so a failed search leaves the list empty rather than
-            // stale.
-            Cargas.Clear();
 
             if (datosCargas?.Cargas != null)
             {

@@ -189,6 +189,10 @@ namespace FileSearch.App.ViewModels
                 _EstaCargandoDatos = false;
                 await ExecuteLoadData();
             }
+            else
+                // A cancelled choice assigns nothing, but the flag is cleared too so later loads
+                // still run.
+                _EstaCargandoDatos = false;
         }
 
         private async Task ExecuteLoadData()
