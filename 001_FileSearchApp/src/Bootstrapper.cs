@@ -67,11 +67,11 @@ namespace FileSearch.App
             // as ticks, so changing it later breaks reading existing databases.
             builder.Register(c => new SQLiteAsyncConnection(dbPath, true))
                 .SingleInstance()
-                .OnActivated(async args =>
+                .OnActivated(args =>
                 {
                     // The three batches run at the same time on the one shared connection, and
-                    // WhenAll waits for all of them. A failure in any batch surfaces only inside
-                    // this unobserved handler.
+                    // the first resolve waits for all of them, so no query reaches a table that
+                    // does not exist yet and a failure surfaces to that resolve.
                     var creaciones = new List<Task>();
 
                     creaciones.Add(args.Instance.CreateTablesAsync<LocalModels.Pais, LocalModels.Estado,
@@ -84,7 +84,7 @@ namespace FileSearch.App
                         LocalModels.CargaTieneEmpresa, LocalModels.ContextoPermisos,
                         LocalModels.PermisoUsuario>());
 
-                    await Task.WhenAll(creaciones);
+                    Task.WhenAll(creaciones).GetAwaiter().GetResult();
                 });
 
             builder.RegisterType<ArchivoBL>();
@@ -166,9 +166,8 @@ namespace FileSearch.App
                             // the wipe.
                             settingsSvc.CurrentUserName = e.Instance.UserName;
 
-                            // The delete order follows the listing below. CargaTieneEmpresa and
-                            // Empresa go last, and PermisoUsuario is never deleted here, although
-                            // its table is created at startup.
+                            // The delete order follows the listing below. CargaTieneEmpresa,
+                            // Empresa and the previous user's PermisoUsuario go last.
                             await DBConnection.DeleteTable<LocalModels.Pais>();
                             await DBConnection.DeleteTable<LocalModels.Estado>();
                             await DBConnection.DeleteTable<LocalModels.Ciudad>();
@@ -187,15 +186,16 @@ namespace FileSearch.App
                             await DBConnection.DeleteTable<LocalModels.ContextoPermisos>();
                             await DBConnection.DeleteTable<LocalModels.CargaTieneEmpresa>();
                             await DBConnection.DeleteTable<LocalModels.Empresa>();
+                            await DBConnection.DeleteTable<LocalModels.PermisoUsuario>();
                         }
                     };
 
-                    // On an auth error the login page is placed under the cargo list and the stack
-                    // is popped to the root. That leaves login as the only page, with no back
-                    // navigation into user data.
+                    // On an auth error the login page is placed under the root tabbed page, which
+                    // holds the cargo list, and the stack is popped to the root. That leaves login
+                    // as the only page, with no back navigation into user data.
                     e.Instance.OnAuthError += async (sender, args) =>
                     {
-                        _NavigatorSvc.InsertPageBefore<LoginViewModel, ListaCargasViewModel>();
+                        _NavigatorSvc.InsertPageBefore<LoginViewModel, RootTabbedViewModel>();
                         await _NavigatorSvc.PopToRootAsync();
                     };
                 });

@@ -23,8 +23,7 @@ namespace Valrotra.XamSupport
 
         /// <summary>
         /// Puts a new page for TViewModel in the navigation stack right under the page showing
-        /// TBeforeViewModel (the page itself or one of its tabs). Does nothing when no page in the
-        /// stack shows TBeforeViewModel.
+        /// TBeforeViewModel. Does nothing when no page in the stack shows TBeforeViewModel.
         /// </summary>
         void InsertPageBefore<TViewModel, TBeforeViewModel>()
             where TViewModel : class

@@ -174,8 +174,7 @@ namespace FileSearch.Tests
             t.Muestra("«Inspeccion» {0=Seleccionar,");
             t.Escribir("Nombre de Archivo", "");
             t.Tocar("Guardar");
-            t.Muestra("[alerta] El nombre de archivo es obligatorio");
-            t.Tocar("Editar");
+            t.Muestra("[alerta] El nombre de archivo es obligatorio", "==== Editar Archivo");
             t.Escribir("Nombre de Archivo", "rayon-lateral.jpg");
             t.Elegir("Pais", "México");
             t.Elegir("Estado", "Veracruz");
@@ -315,6 +314,12 @@ namespace FileSearch.Tests
             t.Escribir("Búsqueda", "SEGU2117203");
             t.Tocar("SEGU2117203");
             t.Muestra("1 Archivo", "Daño |");
+            // Uploaded with no place, it still opens for editing, and a country loads its states.
+            t.Tocar("Daño");
+            t.Enviar("tab 1");
+            t.Tocar("Editar");
+            t.Elegir("Pais", "México");
+            t.Muestra("=Veracruz");
             t.Cerrar();
         }
 
@@ -363,6 +368,11 @@ namespace FileSearch.Tests
             t.IniciarSesion("luis.ramirez@filesearch.example", "Golfo2025");
             t.Enviar("tab 1");
             t.Muestra("No hay cargas disponibles sin conexión", "Ultima sincronización: Nunca");
+            // Ana's synced permissions are not Luis's.
+            t.Enviar("net off");
+            t.Enviar("tab 0");
+            t.Tocar("deslizar para actualizar");
+            t.Muestra("[alerta] Usted no tiene permiso para leer en el explorador");
             t.Cerrar();
         }
 

@@ -142,9 +142,9 @@ namespace FileSearch.App.BL
             if(Archivo.EmpresaId.HasValue)
                 url += $"?EmpresaExternaId={Archivo.EmpresaId}";
             // Uses the ids carried on the file rather than the settings context; if both are set,
-            // a second "?" is appended.
+            // the licence joins the query with "&".
             if(Archivo.LicenciaId.HasValue)
-                url += $"?LicenciaId={Archivo.LicenciaId}";
+                url += (Archivo.EmpresaId.HasValue ? "&" : "?") + $"LicenciaId={Archivo.LicenciaId}";
 
             var result = await RestHelpers.Post<string>(client, baseUrl, url,
                 authService, ProgressReporter, archivoModel, "", apiVersion);

@@ -40,8 +40,9 @@ namespace FileSearch.App.BL
             var fullUrl =
                $"{methodUrl}/" +
                $"Buscar?FiltroTexto={FiltroTexto}&Pagina={Pagina}";
-            // The advanced filter is used without a null check, unlike the file preview call.
-            fullUrl += "&" + FiltroAvanzado.GetUrlString();
+            // A null advanced filter adds no parameters, as in the file preview call.
+            if (FiltroAvanzado != null)
+                fullUrl += "&" + FiltroAvanzado.GetUrlString();
            
             return await RestHelpers.Get<ResultadoBusquedaCarga>(client, baseUrl, fullUrl, apiVersion, authService);
         }

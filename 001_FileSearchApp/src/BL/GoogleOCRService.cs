@@ -81,9 +81,9 @@ namespace FileSearch.App.BL
                 }
             };
 
-            // A new HttpClient is created on every call and is not disposed here. The key travels
-            // in the query string, so it appears in the request URL.
-            var response = await RestHelpers.Post<ResponseObject>(new HttpClient(), Environment.GetEnvironmentVariable("GOOGLE_APIS_URL") ?? "https://vision.googleapis.com/", $"/v1/images:annotate?key={ApiKey}", 
+            // One HttpClient serves every call. The key travels in the query string, so it
+            // appears in the request URL.
+            var response = await RestHelpers.Post<ResponseObject>(Cliente, Environment.GetEnvironmentVariable("GOOGLE_APIS_URL") ?? "https://vision.googleapis.com/", $"/v1/images:annotate?key={ApiKey}", 
                     null, SolicitudImagenAnalisis, new ResponseObject { }, "");
 
             if (response.ResponseSuccess && response.ResponseContents != null)
@@ -103,6 +103,7 @@ namespace FileSearch.App.BL
 
         #region Constructors
         string ApiKey { get; set; }
+        static readonly HttpClient Cliente = new HttpClient();
 
         public GoogleOCRService(string ApiKey)
         {

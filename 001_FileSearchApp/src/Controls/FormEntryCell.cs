@@ -83,7 +83,8 @@ namespace FileSearch.App.Controls {
 		}
 
 		public static readonly BindableProperty PaddingProperty =
-			BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 0));
+			BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 0),
+				propertyChanged: HandlePaddingChanged);
 
 		public Thickness Padding {
 			get => (Thickness)GetValue(PaddingProperty);
@@ -209,6 +210,10 @@ namespace FileSearch.App.Controls {
 
 		static void HandleTextStyleChanged(BindableObject bindable, object oldValue, object newValue) {
 			(bindable as FormEntryCell).UpdateTextStyle();
+		}
+
+		static void HandlePaddingChanged(BindableObject bindable, object oldValue, object newValue) {
+			((bindable as FormEntryCell).View as Grid).Padding = (Thickness)newValue;
 		}
 	}
 }

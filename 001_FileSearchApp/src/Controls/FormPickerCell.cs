@@ -20,9 +20,10 @@ namespace FileSearch.App.Controls
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(FormTextCell), default(ICommand), BindingMode.OneWay);
 
         /// <summary>
-        /// Padding is read only once, in the constructor, and has no change handler.
+        /// A later value reaches the cell's grid through its change handler.
         /// </summary>
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 0), BindingMode.OneWay);
+        public static readonly BindableProperty PaddingProperty = BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 0), BindingMode.OneWay,
+            propertyChanged: HandlePaddingChanged);
 
         /// <summary>
         /// Any value that is not an IList reaches the inner picker as null.
@@ -194,6 +195,11 @@ namespace FileSearch.App.Controls
         {
             var s = (FormPickerCell)bindable;
             s.UpdateTitle();
+        }
+
+        static void HandlePaddingChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((Grid)((FormPickerCell)bindable).View).Padding = (Thickness)newValue;
         }
 
 

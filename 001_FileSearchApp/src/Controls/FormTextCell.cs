@@ -85,7 +85,8 @@ namespace FileSearch.App.Controls {
 		/// 16 on the left and right, 8 on the top and bottom.
 		/// </summary>
 		public static readonly BindableProperty PaddingProperty =
-			BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 8));
+			BindableProperty.Create("Padding", typeof(Thickness), typeof(FormTextCell), new Thickness(16, 8),
+				propertyChanged: HandlePaddingChanged);
 
 		public Thickness Padding {
 			get => (Thickness)GetValue(PaddingProperty);
@@ -166,6 +167,10 @@ namespace FileSearch.App.Controls {
 
 		static void HandleTextChanged(BindableObject bindable, object oldValue, object newValue) {
 			(bindable as FormTextCell).UpdateText();
+		}
+
+		static void HandlePaddingChanged(BindableObject bindable, object oldValue, object newValue) {
+			((bindable as FormTextCell).View as Grid).Padding = (Thickness)newValue;
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace FileSearch.App.Helpers
             TheFile = await FileSystem.GetFileFromPathAsync(PathArch);
             if (TheFile != null)
             {
-                var stream = await TheFile.OpenAsync(PCLStorage.FileAccess.Read);
+                using (var stream = await TheFile.OpenAsync(PCLStorage.FileAccess.Read))
                 using (MemoryStream ms = new MemoryStream())
                 {
                     await stream.CopyToAsync(ms);

@@ -148,15 +148,14 @@ namespace FileSearch.App.ViewModels
 		#region Métodos de inicialización
 
 		/// <summary>
-		/// An empty name shows an alert and leaves the screen without saving. ArchivoId.Value
-		/// requires SetArchivo to have run first.
+		/// An empty name shows an alert and stays on the screen without saving, so the other edits
+		/// are kept. ArchivoId.Value requires SetArchivo to have run first.
 		/// </summary>
 		private async Task ExecuteGuardarArchivo()
 		{
 			if(string.IsNullOrWhiteSpace(FileName))
 			{
 				await DialogSvc.AlertAsync("El nombre de archivo es obligatorio");
-				await NavigatorSvc.PopAsync();
 				return;
 			}
 
@@ -200,14 +199,14 @@ namespace FileSearch.App.ViewModels
 				DialogSvc.ShowLoading("Cargando");
 				var permisosUsuario = await UsuarioBL.ObtenerPermisos();
 
-				// After the permission alert and pop, execution still goes on to fill in the
-				// fields. A null answer (permissions that could not be had) counts as no
-				// permission.
+				// After the permission alert and pop, nothing more is loaded for the closed page.
+				// A null answer (permissions that could not be had) counts as no permission.
 				if (permisosUsuario?.Editar != true)
 				{
 					DialogSvc.HideLoading();
 					await DialogSvc.AlertAsync("Usted no tiene permisos para editar archivos");
 					await NavigatorSvc.PopAsync();
+					return;
 				}
 
 				FileName = Archivo.FileName;
@@ -223,12 +222,13 @@ namespace FileSearch.App.ViewModels
 				Paises = ModelosPaises.Select(ps => ps.Nombre).ToList();
 				Pais = Archivo.Pais; 
 
-				// Single requires exactly one country whose name equals the stored Pais; otherwise
-				// it throws.
-				Estados = await ArchivoBL.ObtenerEstados(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO);
+				// A stored country missing from the list (none was chosen) loads no states, and a
+				// missing state loads no cities; both can still be picked.
+				var modeloPais = ModelosPaises.FirstOrDefault(ps => ps.Nombre == Pais);
+				Estados = modeloPais == null ? null : await ArchivoBL.ObtenerEstados(modeloPais.CodigoISO);
 				Estado = Archivo.Estado;
 
-				Ciudades = await ArchivoBL.ObtenerCiudades(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO, Estado);
+				Ciudades = modeloPais == null || string.IsNullOrWhiteSpace(Estado) ? null : await ArchivoBL.ObtenerCiudades(modeloPais.CodigoISO, Estado);
 				Ciudad = Archivo.Ciudad;
 
 				EstaInicializando = false;

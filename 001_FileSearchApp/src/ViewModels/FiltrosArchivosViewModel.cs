@@ -250,13 +250,12 @@ namespace FileSearch.App.ViewModels
                     this.Pais = Parametros?.Pais ?? this.Paises?.FirstOrDefault();
                 }
 
-                // Both an empty country and the placeholder mean no country, so no states are
-                // requested.
-                if (!String.IsNullOrWhiteSpace(Pais) && Pais != "Seleccionar")
+                // An empty country, the placeholder and a saved country missing from the list all
+                // mean no country, so no states are requested; a duplicate name takes the first.
+                var modeloPais = ModelosPaises?.FirstOrDefault(ps => ps.Nombre == Pais);
+                if (!String.IsNullOrWhiteSpace(Pais) && Pais != "Seleccionar" && modeloPais != null)
                 {
-                    // Single requires exactly one country whose Nombre equals Pais. With no match
-                    // or with a duplicate name it throws InvalidOperationException.
-                    IList<string> Estados = await ArchivoBL.ObtenerEstados(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO);
+                    IList<string> Estados = await ArchivoBL.ObtenerEstados(modeloPais.CodigoISO);
                     if (Estados != null)
                     {
                         this.Estados = new ObservableCollection<string>(Estados);
@@ -267,7 +266,7 @@ namespace FileSearch.App.ViewModels
                     // are suppressed during init.
                     if (!String.IsNullOrWhiteSpace(Estado) && Estado != "Seleccionar")
                     {
-                        IList<string> Ciudades = await ArchivoBL.ObtenerCiudades(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO, Estado);
+                        IList<string> Ciudades = await ArchivoBL.ObtenerCiudades(modeloPais.CodigoISO, Estado);
                         if (Ciudades != null)
                         {
                             this.Ciudades = new ObservableCollection<string>(Ciudades);
@@ -309,8 +308,10 @@ namespace FileSearch.App.ViewModels
 
                 if (!String.IsNullOrWhiteSpace(Estado) && Estado != "Seleccionar")
                 {
+                    var EstadoConsultado = Estado;
                     IList<string> Ciudades = await ArchivoBL.ObtenerCiudades(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO, Estado);
-                    if (Ciudades != null)
+                    // The cities of a state chosen before the current one are dropped.
+                    if (Ciudades != null && EstadoConsultado == Estado)
                     {
                         this.Ciudades = new ObservableCollection<string>(Ciudades);
                         // New lists start on the placeholder rather than their first entry, so the
@@ -336,8 +337,10 @@ namespace FileSearch.App.ViewModels
 
                 if (!String.IsNullOrWhiteSpace(Pais) && Pais != "Seleccionar")
                 {
+                    var PaisConsultado = Pais;
                     IList<string> Estados = await ArchivoBL.ObtenerEstados(ModelosPaises.Single(ps => ps.Nombre == Pais).CodigoISO);
-                    if (Estados != null)
+                    // The states of a country chosen before the current one are dropped.
+                    if (Estados != null && PaisConsultado == Pais)
                     {
                         this.Estados = new ObservableCollection<string>(Estados);
                         // New lists start on the placeholder rather than their first entry, so the

@@ -355,8 +355,7 @@ namespace FileSearch.App.ViewModels
                 PaginaActual = 0;
 				TotalCargas = datosCargas.TotalCargas;
 
-				// The add runs on the main thread because this method can run from the search
-				// timer's background task.
+				// The add is posted to the main thread, where the list is bound.
 				Xamarin.Forms.Device.BeginInvokeOnMainThread (() => {
 					Cargas.AddRange(datosCargas.Cargas.Select(car => ItemViewModelFactory.Invoke(car)));
 				});
@@ -413,7 +412,8 @@ namespace FileSearch.App.ViewModels
 						return true;
 					}
 
-					Task.Factory.StartNew(async () =>
+					// The search runs on the main thread, as the list it clears and fills is bound.
+					Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
 					{
 						// Reset before the search so typing during the request can start a new
 						// timer.

@@ -85,9 +85,9 @@ namespace FileSearch.App.ViewModels
         }
 
         /// <summary>
-        /// The URL is inserted into the src attribute without escaping. A quote in it would end the
-        /// attribute early. The viewport allows pinch zoom up to 3x, and the image is scaled to the
-        /// page width.
+        /// The URL is HTML-encoded into the src attribute, so a quote in it cannot end the attribute
+        /// early. The viewport allows pinch zoom up to 3x, and the image is scaled to the page
+        /// width.
         /// </summary>
         private string ObtenerHTMLDeImagen(string UrlImagen)
         {
@@ -104,7 +104,7 @@ namespace FileSearch.App.ViewModels
                     </style>
                 </head>
                 <body>
-                    <img src=""{UrlImagen}"" style=""width: 100%"" />
+                    <img src=""{System.Net.WebUtility.HtmlEncode(UrlImagen)}"" style=""width: 100%"" />
                 </body>
                 </html>";
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -159,7 +160,7 @@ namespace FileSearch.App.ViewModels
             get { return _HeightRatio; }
             set
             {
-                SetProperty(ref _HeightRatio, value);
+                SetProperty(ref _HeightRatio, value, callback: UpdateOffsets);
             }
         }
 
@@ -291,12 +292,14 @@ namespace FileSearch.App.ViewModels
 
             if (media != null)
             {
-                var fileStream = media.GetStream();
-                byte[] OcrImageArray = new byte[fileStream.Length];
-                // The buffer is sized from the stream length and filled with one read, so the
-                // photo's length must fit in an int.
-                await fileStream.ReadAsync(OcrImageArray, 0, (int)(fileStream.Length));
-                ImageData = OcrImageArray;
+                using (media)
+                using (var fileStream = media.GetStream())
+                using (var OcrImage = new MemoryStream())
+                {
+                    // The whole stream is copied, however many reads that takes.
+                    await fileStream.CopyToAsync(OcrImage);
+                    ImageData = OcrImage.ToArray();
+                }
             }
         }
 

@@ -160,17 +160,26 @@ namespace FileSearch.App.ViewModels
                         BusquedaAlInicio = TerminoBusqueda;
                         return true;
                     }
-                    // The search runs off the timer callback. EstaBuscando is cleared first, so
-                    // typing during the request can start a new timer.
-                    Task.Factory.StartNew(async () =>
+                    // The search runs on the main thread, as the list it fills is bound; each
+                    // answer replaces the list whole. EstaBuscando is cleared first, so typing
+                    // during the request can start a new timer. A failed search is shown.
+                    Device.BeginInvokeOnMainThread(async () =>
                     {
                         EstaBuscando = false;
-                        await RefrescarBusqueda();
+                        try
+                        {
+                            await RefrescarBusqueda();
+                        }
+                        catch (Exception)
+                        {
+                            IsBusy = false;
+                            TextoError = "Hubo un error buscando la carga";
+                        }
                     });
                     return false;
                 });
             }
-            else
+            else if (string.IsNullOrWhiteSpace(TerminoBusqueda) || TerminoBusqueda.Length <= 2)
             {
                 // Terms of 0 to 2 characters, or only whitespace, clear the list instead of
                 // searching.

@@ -63,10 +63,7 @@ namespace Valrotra.XamSupport.Navigation
         {
             var navigation = Navigation;
 
-            // A view model shown in a tab is found through the tabbed page that holds it.
-            var before = navigation.NavigationStack.FirstOrDefault(page =>
-                page.BindingContext is TBeforeViewModel ||
-                (page is MultiPage<Page> multiPage && multiPage.Children.Any(child => child.BindingContext is TBeforeViewModel)));
+            var before = navigation.NavigationStack.FirstOrDefault(page => page.BindingContext is TBeforeViewModel);
 
             if (before == null)
                 return;

@@ -1,4 +1,5 @@
 // Stand-in for the Xam.Plugin.Media package, which is not served here: only the members FileSearch calls.
+using System;
 using System.IO;
 
 namespace Plugin.Media.Abstractions
@@ -6,7 +7,7 @@ namespace Plugin.Media.Abstractions
     /// <summary>
     /// A photo the host has placed at Path.
     /// </summary>
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path)
         {
@@ -18,6 +19,11 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return File.OpenRead(Path);
+        }
+
+        /// <summary>Each stream is the caller's to dispose; the photo holds nothing else open.</summary>
+        public void Dispose()
+        {
         }
     }
 }
