@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using System.Windows.Input;
 using Corcav.Behaviors;
@@ -44,7 +43,7 @@ namespace FileSearch.App.Behaviors
 
         void OnItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            var ultimo = (AssociatedObject.ItemsSource as IEnumerable)?.Cast<object>().LastOrDefault();
+            var ultimo = AssociatedObject.ItemsSource?.Cast<object>().LastOrDefault();
             if (ultimo != null && e.Item == ultimo && LoadMoreCommand != null && LoadMoreCommand.CanExecute(null))
                 LoadMoreCommand.Execute(null);
         }

@@ -11,7 +11,7 @@ namespace FileSearch.App.Controls {
 	class FormEntryCell : ViewCell {
 		Label TitleLabel;
 		Entry TextEntry;
-		Label DisabledTextEntry;
+		Label DisabledTextLabel;
 
 		public static readonly BindableProperty TitleProperty =
 			BindableProperty.Create("Title", typeof(string), typeof(FormEntryCell), null, BindingMode.OneWay,
@@ -32,7 +32,7 @@ namespace FileSearch.App.Controls {
 		}
 
 		public static readonly BindableProperty TitleSizeProperty =
-			BindableProperty.Create("TitleSize", typeof(double), typeof(FormEntryCell), (double)16, BindingMode.OneWay,
+			BindableProperty.Create("TitleSize", typeof(double), typeof(FormEntryCell), 16.0, BindingMode.OneWay,
 				propertyChanged: HandleTitleChanged);
 
 		public double TitleSize {
@@ -56,22 +56,22 @@ namespace FileSearch.App.Controls {
 		/// Both style properties share one handler, which reapplies both styles whenever either one
 		/// changes.
 		/// </summary>
-		public static readonly BindableProperty TextSytleProperty =
+		public static readonly BindableProperty TextStyleProperty =
 			BindableProperty.Create("TextStyle", typeof(Style), typeof(FormEntryCell), null, BindingMode.OneWay,
 				propertyChanged: HandleTextStyleChanged);
 
 		public Style TextStyle {
-			get => (Style)GetValue(TextSytleProperty);
-			set => SetValue(TextSytleProperty, value);
+			get => (Style)GetValue(TextStyleProperty);
+			set => SetValue(TextStyleProperty, value);
 		}
 
-		public static readonly BindableProperty DisabledTextSytleProperty =
-			BindableProperty.Create("DisabledTextSytle", typeof(Style), typeof(FormEntryCell), null, BindingMode.OneWay,
+		public static readonly BindableProperty DisabledTextStyleProperty =
+			BindableProperty.Create("DisabledTextStyle", typeof(Style), typeof(FormEntryCell), null, BindingMode.OneWay,
 				propertyChanged: HandleTextStyleChanged);
 
-		public Style DisabledTextSytle {
-			get => (Style)GetValue(DisabledTextSytleProperty);
-			set => SetValue(DisabledTextSytleProperty, value);
+		public Style DisabledTextStyle {
+			get => (Style)GetValue(DisabledTextStyleProperty);
+			set => SetValue(DisabledTextStyleProperty, value);
 		}
 
 		public static readonly BindableProperty CommandProperty =
@@ -135,13 +135,13 @@ namespace FileSearch.App.Controls {
 
 			// Starts hidden to match a cell that starts enabled; after this only the IsEnabled
 			// handler changes its visibility.
-			DisabledTextEntry = new Label {
+			DisabledTextLabel = new Label {
 				Text = Text,
 				HorizontalTextAlignment = TextAlignment.Start,
 				VerticalOptions = LayoutOptions.Fill,
 				HorizontalOptions = LayoutOptions.Fill,
 				IsVisible = false,
-				Style = DisabledTextSytle,
+				Style = DisabledTextStyle,
 				Margin = 0
 			};
 
@@ -151,7 +151,7 @@ namespace FileSearch.App.Controls {
 			grid.Children.Add(TitleLabel, 0, 0);
 			grid.Children.Add(TextEntry, 1, 0);
 			// Occupies the same cell as TextEntry; exactly one of the two is visible at a time.
-			grid.Children.Add(DisabledTextEntry, 1, 0);
+			grid.Children.Add(DisabledTextLabel, 1, 0);
 
 			// Runs the command with a null parameter and only when CanExecute allows it. Without a
 			// command a tap does nothing.
@@ -169,7 +169,7 @@ namespace FileSearch.App.Controls {
 		void FormEntryCell_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
 			if(e.PropertyName == "IsEnabled") {
 				TextEntry.IsVisible = IsEnabled;
-				DisabledTextEntry.IsVisible = !IsEnabled;
+				DisabledTextLabel.IsVisible = !IsEnabled;
 			}
 		}
 
@@ -192,12 +192,12 @@ namespace FileSearch.App.Controls {
 
 		void UpdateText() {
 			TextEntry.Text = Text;
-			DisabledTextEntry.Text = Text;
+			DisabledTextLabel.Text = Text;
 		}
 
 		void UpdateTextStyle() {
 			TextEntry.Style = TextStyle;
-			DisabledTextEntry.Style = DisabledTextSytle;
+			DisabledTextLabel.Style = DisabledTextStyle;
 		}
 
 		static void HandleTitleChanged(BindableObject bindable, object oldValue, object newValue) {

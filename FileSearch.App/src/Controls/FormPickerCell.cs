@@ -46,11 +46,7 @@ namespace FileSearch.App.Controls
 
         private BindingBase _SelectedItemDisplayBinding;
 
-        /// <summary>
-        /// The field name differs from the registered name, "PickerStyle", which is what bindings
-        /// and XAML use.
-        /// </summary>
-        public static readonly BindableProperty PickerSytleProperty = BindableProperty.Create("PickerStyle", typeof(Style), typeof(FormPickerCell), default(Style), BindingMode.OneWay, propertyChanged: HandlePickerStyleChanged);
+        public static readonly BindableProperty PickerStyleProperty = BindableProperty.Create("PickerStyle", typeof(Style), typeof(FormPickerCell), default(Style), BindingMode.OneWay, propertyChanged: HandlePickerStyleChanged);
         Label TitleLabel;
         Picker TextPicker;
 
@@ -92,7 +88,7 @@ namespace FileSearch.App.Controls
 
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
         }
 
@@ -115,8 +111,8 @@ namespace FileSearch.App.Controls
 
         public Style PickerStyle
         {
-            get { return (Style)GetValue(PickerSytleProperty); }
-            set { SetValue(PickerSytleProperty, value); }
+            get { return (Style)GetValue(PickerStyleProperty); }
+            set { SetValue(PickerStyleProperty, value); }
         }
 
 
@@ -193,8 +189,7 @@ namespace FileSearch.App.Controls
         /// </summary>
         static void HandleTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var s = (FormPickerCell)bindable;
-            s.UpdateTitle();
+            ((FormPickerCell)bindable).UpdateTitle();
         }
 
         static void HandlePaddingChanged(BindableObject bindable, object oldValue, object newValue)
@@ -207,8 +202,7 @@ namespace FileSearch.App.Controls
         {
             // Bindable property changed delegate
             var picker = (FormPickerCell)bindable;
-            IList enumerable = newvalue as IList;
-            picker.UpdateItemSource(enumerable);
+            picker.UpdateItemSource(newvalue as IList);
 
         }
 
@@ -250,8 +244,7 @@ namespace FileSearch.App.Controls
         private static void HandlePickerStyleChanged(BindableObject bindable, object oldValue, object newValue)
         {
 
-            var c =(FormPickerCell)bindable;
-            c.UpdatePickerStyle();
+            ((FormPickerCell)bindable).UpdatePickerStyle();
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace FileSearch.App.Controls {
 		}
 
 		public static readonly BindableProperty TitleSizeProperty =
-			BindableProperty.Create("TitleSize", typeof(double), typeof(FormTextCell), (double)16, BindingMode.OneWay,
+			BindableProperty.Create("TitleSize", typeof(double), typeof(FormTextCell), 16.0, BindingMode.OneWay,
 				propertyChanged: HandleTitleChanged);
 
 		public double TitleSize {
@@ -65,7 +65,7 @@ namespace FileSearch.App.Controls {
 		}
 
 		public static readonly BindableProperty TextSizeProperty =
-			BindableProperty.Create("TextSize", typeof(double), typeof(FormTextCell), (double)16, BindingMode.OneWay,
+			BindableProperty.Create("TextSize", typeof(double), typeof(FormTextCell), 16.0, BindingMode.OneWay,
 				propertyChanged: HandleTextChanged);
 
 		public double TextSize {

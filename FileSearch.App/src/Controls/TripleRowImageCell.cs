@@ -138,9 +138,9 @@ namespace FileSearch.App.Controls
         /// </summary>
         private void UpdateCellImage()
         {
-            var myGrid = this.View as Grid;
+            var grid = this.View as Grid;
             ImageView.Source = ImageSource;
-            myGrid.ColumnDefinitions.First().Width = new GridLength(ImageSize);
+            grid.ColumnDefinitions.First().Width = new GridLength(ImageSize);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Valrotra.XamSupport.Controls
         }
 
         public static readonly BindableProperty ImageSizeProperty =
-            BindableProperty.Create("ImageSize", typeof (double), typeof (TripleRowImageCell), (double) 24,
+            BindableProperty.Create("ImageSize", typeof (double), typeof (TripleRowImageCell), 24.0,
                 propertyChanged: HandleImageSourceProperty);
 
         public double ImageSize
@@ -134,7 +134,7 @@ namespace Valrotra.XamSupport.Controls
 
         private void UpdateCellImage()
         {
-            // Hack, we know the 1st ColumnDefinition is the ImagecellImageSize
+            // Hack, we know the 1st ColumnDefinition is the ImageSize column
             (this.View as Grid).ColumnDefinitions.First().Width = new GridLength(ImageSize);
             ImageView.Source = ImageSource;
         }
