@@ -133,19 +133,19 @@ namespace FileSearch.App.BL
                 var strResponse = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
-                    var phraseResponse = JsonConvert.DeserializeObject<LoginResponse>(strResponse,
+                    var loginResponse = JsonConvert.DeserializeObject<LoginResponse>(strResponse,
                         new JsonSerializerSettings { Error = (sender, e) => { e.ErrorContext.Handled = true; } });
                     // A success status without a token is treated as a failure and clears the
                     // session.
-                    if (!string.IsNullOrWhiteSpace(phraseResponse?.token))
+                    if (!string.IsNullOrWhiteSpace(loginResponse?.token))
                     {
                         // expires_in is in seconds; for example 86400 gives a session ending one
                         // day after this moment in UTC.
-                        Expiration = DateTime.UtcNow.AddSeconds(phraseResponse.expiration_seconds);
-                        UserName = phraseResponse.userName;
+                        Expiration = DateTime.UtcNow.AddSeconds(loginResponse.expiration_seconds);
+                        UserName = loginResponse.userName;
                         // The token is set last so handlers of the token-changed event see the new
                         // expiration and user name already in place.
-                        AuthToken = phraseResponse.token;
+                        AuthToken = loginResponse.token;
                         return "OK";
                     }
                     Expiration = DateTime.MinValue;

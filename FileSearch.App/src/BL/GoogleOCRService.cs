@@ -90,8 +90,7 @@ namespace FileSearch.App.BL
             {
                 // Only the first response is read, because exactly one request is sent. An image
                 // with no text yields null, not an empty string.
-                var resultado = response.ResponseContents?.responses?.FirstOrDefault()?.fullTextAnnotation?.text;
-                return resultado;
+                return response.ResponseContents?.responses?.FirstOrDefault()?.fullTextAnnotation?.text;
             }
 
             // A failed call and an image without text both return null, so callers cannot tell

@@ -90,9 +90,9 @@ namespace FileSearch.App.BL
             else
             {
                 categorias = await OnlineBL.ObtenerCategorias();
-                // Each successful online fetch refreshes the offline category cache, so offline
-                // mode shows the last list seen online. Any failure while saving the cache
-                // propagates to the caller.
+                // Each online answer, a null one too, rewrites the offline category cache, so
+                // offline mode shows the last list answered online. A failure while saving the
+                // cache is not reported.
                 await OfflineBL.ActualizarCategoriasOffline((categorias));
             }
 

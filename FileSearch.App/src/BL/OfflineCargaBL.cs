@@ -47,19 +47,17 @@ namespace FileSearch.App.BL
 
             // One link row is created for each company of each cargo, so a cargo with no companies
             // gets no link rows.
-            var registrosCargasTienenEmpresa = Cargas.SelectMany(car => car.Empresas, (car, empId) => new CargaTieneEmpresa
+            var registrosCargasTienenEmpresa = Cargas.SelectMany(car => car.Empresas, (car, emp) => new CargaTieneEmpresa
             {
                 CargaId = car.Id,
-                LicenciaId = empId.LicenciaId,
-                EmpresaId = empId.EmpresaExternaId
+                LicenciaId = emp.LicenciaId,
+                EmpresaId = emp.EmpresaExternaId
             }).ToList();
 
             // Both steps run in order, and the non-short-circuit & reports false if either one
             // fails. Cargas are merged by Id, while company links are replaced in full.
-            var result = await SQLiteHelpers.UpdateTable(SQLClient, registrosCargas, (car1, car2) => car1.Id == car2.Id)
+            return await SQLiteHelpers.UpdateTable(SQLClient, registrosCargas, (car1, car2) => car1.Id == car2.Id)
                 & await SQLiteHelpers.DeleteAndFillTable(SQLClient, registrosCargasTienenEmpresa);
-
-            return result;
         }
 
         public async Task<ResultadoBusquedaCarga> Buscar(string FiltroTexto = null, ParametrosBusquedaCarga FiltroAvanzado = null, int Pagina = 0)
@@ -191,14 +189,14 @@ namespace FileSearch.App.BL
 
             // Similarity ranges from 0 to 1. Every stored cargo is loaded and scored, so the cost
             // grows with the table size.
-            var textoTemporal = (from car in cargas
-                                 select new { Id = car.Id, Identificador = car.Identificador, distancia = comparadorDistancia.GetSimilarity(TextoOcr, car.Identificador.ToLowerInvariant()) });
+            var cargasConSimilitud = (from car in cargas
+                                 select new { Id = car.Id, Identificador = car.Identificador, similitud = comparadorDistancia.GetSimilarity(TextoOcr, car.Identificador.ToLowerInvariant()) });
 
             // Only matches with a similarity of at least 0.5 are kept, best first, and at most 5
             // are returned.
-            return (from car in textoTemporal
-                    where car.distancia >= 0.5
-                    orderby car.distancia descending
+            return (from car in cargasConSimilitud
+                    where car.similitud >= 0.5
+                    orderby car.similitud descending
                     select new ResultadoBusquedaOCR
                     {
                         Id = car.Id,
@@ -210,18 +208,18 @@ namespace FileSearch.App.BL
         {
             var contextoCliente = SettingsSvc.ContextoCliente;
 
-            var empresasQuery = SQLClient.Table<Barco>();
+            var barcosQuery = SQLClient.Table<Barco>();
 
             // With no client context, only vessels tied to no company and no licence are shown.
             // Company permission filters by company, and any other permission filters by licence.
             if (contextoCliente == null)
-                empresasQuery = empresasQuery.Where(bar => bar.EmpresaId == null && bar.LicenciaId == null);
+                barcosQuery = barcosQuery.Where(bar => bar.EmpresaId == null && bar.LicenciaId == null);
             else if (contextoCliente.permiso == TipoPermiso.EMPRESA)
-                empresasQuery = empresasQuery.Where(bar => bar.EmpresaId == contextoCliente.empresa_id);
+                barcosQuery = barcosQuery.Where(bar => bar.EmpresaId == contextoCliente.empresa_id);
             else
-                empresasQuery = empresasQuery.Where(bar => bar.LicenciaId == contextoCliente.licencia_id);
+                barcosQuery = barcosQuery.Where(bar => bar.LicenciaId == contextoCliente.licencia_id);
 
-            var registros = await empresasQuery.ToListAsync();
+            var registros = await barcosQuery.ToListAsync();
 
             return registros.Select(bar => bar.Nombre).ToList();
         }
@@ -279,23 +277,23 @@ namespace FileSearch.App.BL
             };
         }
 
-        private Carga ConvertirModeloARegistroDB(DatosCarga cargaDB)
+        private Carga ConvertirModeloARegistroDB(DatosCarga cargaModelo)
         {
             return new Carga
             {
-                Id = cargaDB.Id,
-                Empresa = cargaDB.Empresa,
-                Barco = cargaDB.Barco,
-                Estatus = cargaDB.Estatus,
-                FechaZarpe = cargaDB.FechaZarpe,
-                Identificador = cargaDB.Identificador,
-                LineaNaviera = cargaDB.LineaNaviera,
-                Marca = cargaDB.Marca,
-                Modelo = cargaDB.Modelo,
-                PuertoDischarge = cargaDB.PuertoDischarge,
-                PuertoLoading = cargaDB.PuertoLoading,
-                Vehiculo = cargaDB.Vehiculo,
-                Viaje = cargaDB.Viaje,
+                Id = cargaModelo.Id,
+                Empresa = cargaModelo.Empresa,
+                Barco = cargaModelo.Barco,
+                Estatus = cargaModelo.Estatus,
+                FechaZarpe = cargaModelo.FechaZarpe,
+                Identificador = cargaModelo.Identificador,
+                LineaNaviera = cargaModelo.LineaNaviera,
+                Marca = cargaModelo.Marca,
+                Modelo = cargaModelo.Modelo,
+                PuertoDischarge = cargaModelo.PuertoDischarge,
+                PuertoLoading = cargaModelo.PuertoLoading,
+                Vehiculo = cargaModelo.Vehiculo,
+                Viaje = cargaModelo.Viaje,
             };
         }
 

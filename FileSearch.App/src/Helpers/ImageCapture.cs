@@ -68,10 +68,10 @@ namespace FileSearch.App.Helpers
                     //
                     // Pedir permisos
                     //
-                    var Resultado1 = await PermissionsManager.RequestPermissionsAsync(Permission.Camera);
+                    var PermisosCamara = await PermissionsManager.RequestPermissionsAsync(Permission.Camera);
                     // Any status other than Granted, including unknown, returns null without
                     // showing the camera.
-                    if (Resultado1[Permission.Camera] != PermissionStatus.Granted)
+                    if (PermisosCamara[Permission.Camera] != PermissionStatus.Granted)
                         return null;
 
                     //
@@ -84,8 +84,8 @@ namespace FileSearch.App.Helpers
                     //
                     // Pedir permisos
                     //
-                    var Resultado2 = await PermissionsManager.RequestPermissionsAsync(Permission.Storage);
-                    if (Resultado2[Permission.Storage] != PermissionStatus.Granted)
+                    var PermisosAlmacenamiento = await PermissionsManager.RequestPermissionsAsync(Permission.Storage);
+                    if (PermisosAlmacenamiento[Permission.Storage] != PermissionStatus.Granted)
                         return null;
 
                     //
@@ -122,12 +122,12 @@ namespace FileSearch.App.Helpers
             if (Tamano.Width < Tamano.Height)
             {
                 if (Tamano.Width > MaxPhotoSize)
-                    TamanoAutilizar *= ((double)MaxPhotoSize / Tamano.Width);
+                    TamanoAutilizar *= (MaxPhotoSize / Tamano.Width);
             }
             else
             {
                 if (Tamano.Height > MaxPhotoSize)
-                    TamanoAutilizar *= ((double)MaxPhotoSize / Tamano.Height);
+                    TamanoAutilizar *= (MaxPhotoSize / Tamano.Height);
             }
 
             string finalFilePath = TargetFile.Path;

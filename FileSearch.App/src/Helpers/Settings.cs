@@ -31,19 +31,18 @@ namespace FileSearch.App.Helpers
 
 		private const string UltimaActualizacionOfflineKey = "ultima_actualizacion";
 		/// <summary>
-		/// MinValue ticks is zero, so the setters that store 0L for null round-trip back to null
-		/// through this default.
+		/// The setters store this default for null, so the getter reads it back as null.
 		/// </summary>
 		private readonly long UltimaActualizacionDefault = DateTime.MinValue.Ticks;
 
-		private const string CurrentUserIdKey = "usuario_id";
+		private const string CurrentUserNameKey = "usuario_id";
 		public static readonly string PaisSeleccionadoDefault = "Seleccionar";
 
 		public static readonly string EstadoSeleccionadoDefault = "Seleccionar";
 		
 		public static readonly string CiudadSeleccionadaDefault = "Seleccionar";
 		
-		private const string CurrentUserIdDefault = "";
+		private const string CurrentUserNameDefault = "";
 
 		private const string AuthTokenKey = "AuthServiceToken";
 		private const string AuthTokenDefault = "";
@@ -141,8 +140,8 @@ namespace FileSearch.App.Helpers
 
 		public string CurrentUserName
 		{
-			get => AppSettings.GetValueOrDefault<string>(CurrentUserIdKey, CurrentUserIdDefault);
-			set => AppSettings.AddOrUpdateValue(CurrentUserIdKey, value);
+			get => AppSettings.GetValueOrDefault<string>(CurrentUserNameKey, CurrentUserNameDefault);
+			set => AppSettings.AddOrUpdateValue(CurrentUserNameKey, value);
 		}
 
 		public string AuthToken
@@ -160,10 +159,9 @@ namespace FileSearch.App.Helpers
 			}
 			set
 			{
-				// Storing 0L equals DateTime.MinValue.Ticks, so the getter reports null
-				// afterwards.
+				// Storing the default makes the getter report null afterwards.
 				if(!value.HasValue)
-					AppSettings.AddOrUpdateValue(AuthServiceExpirationKey, 0L);
+					AppSettings.AddOrUpdateValue(AuthServiceExpirationKey, AuthServiceExpirationDefault);
 				else
 					AppSettings.AddOrUpdateValue(AuthServiceExpirationKey, value.Value.Ticks);
 			}
@@ -179,7 +177,7 @@ namespace FileSearch.App.Helpers
 			set
 			{
 				if (!value.HasValue)
-					AppSettings.AddOrUpdateValue(UltimaActualizacionOfflineKey, 0L);
+					AppSettings.AddOrUpdateValue(UltimaActualizacionOfflineKey, UltimaActualizacionDefault);
 				else
 					AppSettings.AddOrUpdateValue(UltimaActualizacionOfflineKey, value.Value.Ticks);
 			}

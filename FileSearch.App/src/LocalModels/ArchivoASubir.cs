@@ -5,7 +5,7 @@ namespace FileSearch.App.LocalModels
 {
     /// <summary>
     /// Rows are written here before upload. The string key is never generated, so the caller must
-    /// set a unique GUIDArchivo; inserting a duplicate key fails.
+    /// set a unique GUIDArchivo; saving a row whose key is already stored replaces that row.
     /// </summary>
     [Table("ArchivoASubir")]
     public class ArchivoASubir
