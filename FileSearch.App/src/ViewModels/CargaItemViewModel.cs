@@ -64,8 +64,7 @@ namespace FileSearch.App.ViewModels
         }
 
         /// <summary>
-        /// Parameterless constructor leaves the navigator null, so both commands would fail if run
-        /// on an instance built this way.
+        /// Parameterless constructor leaves the navigator and both commands null.
         /// </summary>
         public CargaItemViewModel() {
         }

@@ -233,8 +233,7 @@ namespace FileSearch.App.ViewModels
             }
             if (!string.IsNullOrWhiteSpace(Params?.Barco))
             {
-                var barco = Params.Barco;
-                Barco = barco;
+                Barco = Params.Barco;
             }
             else
             {

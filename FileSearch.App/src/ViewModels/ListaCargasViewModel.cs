@@ -298,8 +298,8 @@ namespace FileSearch.App.ViewModels
         #region Ejecución de comandos
         async Task ExecuteLoadData()
 		{
-			// The difference from LastUpdate to now is never positive, so after the first load
-			// this skips reloading until LastUpdate is cleared.
+			// The difference from LastUpdate to now is never positive, and nothing clears
+			// LastUpdate, so after the first load this never reloads.
 			if (LastUpdate == null || LastUpdate.Value.Subtract (DateTime.Now).TotalHours > 0) {
 				DialogSvc.ShowLoading ("Cargando");
 				await ExecuteRefreshData();
@@ -373,11 +373,11 @@ namespace FileSearch.App.ViewModels
 				IsLoadingNextPage = true;
                 PaginaActual++;
 
-                var c = await CargaBL.Buscar(FiltroBusqueda, ParametrosBusqueda, PaginaActual);
+                var datosCargas = await CargaBL.Buscar(FiltroBusqueda, ParametrosBusqueda, PaginaActual);
 
                 // An empty or null page ends paging until the next full refresh.
-                if (c?.Cargas != null && c.Cargas.Any())
-				    Cargas.AddRange(c.Cargas.Select(car => ItemViewModelFactory.Invoke(car)));
+                if (datosCargas?.Cargas != null && datosCargas.Cargas.Any())
+				    Cargas.AddRange(datosCargas.Cargas.Select(car => ItemViewModelFactory.Invoke(car)));
                 else
                     CanLoadMore = false;
 

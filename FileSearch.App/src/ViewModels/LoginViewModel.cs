@@ -138,8 +138,7 @@ namespace FileSearch.App.ViewModels
 
         void ExecuteForgotPasswordCommand()
         {
-            var url = _AppConfig.ForgotPasswordUrl;
-            _UrlOpener.OpenUrl(url);
+            _UrlOpener.OpenUrl(_AppConfig.ForgotPasswordUrl);
         }
     }
 }

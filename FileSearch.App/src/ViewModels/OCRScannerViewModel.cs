@@ -39,8 +39,8 @@ namespace FileSearch.App.ViewModels
             this.OCRService = OCRService;
             this.CargaBL = CargaBL;
 
-            // Built here as well as in UpdateOffsets because HeightRatio has no UpdateOffsets
-            // callback; a change to it alone leaves this list as it was.
+            // The list before any change; UpdateOffsets rebuilds it when an offset, ratio or the
+            // brightness changes.
             ImageTransformations = new List<ITransformation> {
                 new CropTransformation(1, 0, this.YOffset, this.WidthRatio, this.HeightRatio),
                 new ColorSpaceTransformation(FFImageLoading.Forms.ColorExtensions.ColorToMatrix(Color.White, this.Brightness))

@@ -14,7 +14,7 @@ using Xamarin.Forms;
 namespace FileSearch.App.ViewModels
 {
     /// <summary>
-    /// Lists the files of one batch (CargaId), reloading after filter changes or a deletion in the
+    /// Lists the files of one cargo (CargaId), reloading after filter changes or a deletion in the
     /// detail view. Every load is skipped while ConnectionManager reports local-database mode.
     /// </summary>
     public class PreviewArchivosViewModel : BaseMelritorViewModel
@@ -206,7 +206,7 @@ namespace FileSearch.App.ViewModels
                 return;
             }
 
-            // Before SetCarga has run there is no batch, so the refresh does nothing.
+            // Before SetCarga has run there is no cargo, so the refresh does nothing.
             if (CargaId.HasValue)
             {
                 // The list and the count are cleared before the request, so a null result or a
@@ -223,7 +223,7 @@ namespace FileSearch.App.ViewModels
                 }
 
                 // IsBusy is reset here for the pull-to-refresh bound to RefreshData; it is not
-                // reset on the offline or no-batch paths.
+                // reset on the offline or no-cargo paths.
                 IsBusy = false;
             }
         }
@@ -254,7 +254,7 @@ namespace FileSearch.App.ViewModels
         }
 
         /// <summary>
-        /// Entry point after navigation: store the batch identity, then load its first page behind
+        /// Entry point after navigation: store the cargo identity, then load its first page behind
         /// a loading dialog.
         /// </summary>
         public async Task SetCarga(int CargaId, string IdentificadorCarga)

@@ -29,7 +29,7 @@ namespace FileSearch.App.ViewModels
             this.DialogSvc = DialogSvc;
             TextoError = "Ingrese al menos 3 caracteres para buscar";
             Cargas = new ObservableRangeCollection<CargaItemViewModel>();
-            ItemTappedCommand = new Command<ItemTappedEventArgs>(item => ExecuteItemTapped(item));
+            ItemTappedCommand = new Command<ItemTappedEventArgs>(args => ExecuteItemTapped(args));
             CerrarFormaCommand = new Command(ExecuteCerrarForma);
             InitCommand = new Command(ExecuteInit);
         }
@@ -106,11 +106,11 @@ namespace FileSearch.App.ViewModels
 
         }
 
-        private void ExecuteItemTapped(ItemTappedEventArgs item)
+        private void ExecuteItemTapped(ItemTappedEventArgs args)
         {
             // A tap on anything other than a CargaItemViewModel is handled like closing the
             // screen.
-            var carga = item?.Item as CargaItemViewModel;
+            var carga = args?.Item as CargaItemViewModel;
             if (carga == null)
             {
                 CargaSeleccionada?.Invoke(this, null);

@@ -163,11 +163,11 @@ namespace FileSearch.App.ViewModels
             // mid-loop.
             _EstaCargandoDatos = true;
             await NavigatorSvc.PopModalAsync();
-            var mensaje = sender as SelectorCargasViewModel;
+            var selector = sender as SelectorCargasViewModel;
 
-            if (mensaje != null)
+            if (selector != null)
             {
-                mensaje.CargaSeleccionada -= SelectorCargas_CargaSeleccionada;
+                selector.CargaSeleccionada -= SelectorCargas_CargaSeleccionada;
             }
 
             if (e != null && e.CargaId != 0)
