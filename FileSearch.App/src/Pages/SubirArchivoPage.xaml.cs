@@ -1,5 +1,3 @@
-#pragma warning disable 109
-
 using Corcav.Behaviors;
 using FileSearch.App.Controls;
 using Valrotra.XamSupport.CustomPages;
@@ -10,7 +8,7 @@ using Xamarin.Forms.Xaml;
 
 namespace FileSearch.App.Pages
 {
-	[global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SubirArchivoPage : ModalPage
 	{
 		public SubirArchivoPage()
